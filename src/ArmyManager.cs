@@ -975,7 +975,7 @@ namespace KingReborn
             GameRunState state = _gameManager.CurrentRunState;
 
             // An endgame is resolved only once, and only after HasRunEnded reports true.
-            if (state.RunEndState != RunEndState.None)
+            if (state.RunEndState != RunEndState.InProgress)
             {
                 return false;
             }
@@ -1019,7 +1019,7 @@ namespace KingReborn
 
             GameRunState state = _gameManager.CurrentRunState;
 
-            if (state.RunEndState != RunEndState.None)
+            if (state.RunEndState != RunEndState.InProgress)
             {
                 return false;
             }

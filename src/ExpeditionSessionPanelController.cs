@@ -52,6 +52,11 @@ namespace KingReborn
             RefreshView();
         }
 
+        private void Start()
+        {
+            InitializeRuntime();
+        }
+
         /// <summary>
         /// Skips everything until InitializeRuntime has run, because the scene references and
         /// location views do not exist before that.
