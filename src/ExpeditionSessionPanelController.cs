@@ -235,8 +235,9 @@ namespace KingReborn
                 _selectedSessionIndex = -1;
                 _gameManager.CurrentRunState.ExpeditionState.ClearCurrentSession();
                 _gameManager.CurrentRunState.ExpeditionState.SetLastSummary("Party recalled to camp.");
-                // Listeners are notified before the scene changes, while this panel is still
-                // subscribed.
+                // This panel stops listening first: its handler would roll a new session over the
+                // one just cleared. Other listeners are notified before the scene changes.
+                UnsubscribeFromGameManager();
                 _gameManager.NotifyRunStateChanged();
             }
 
