@@ -13,14 +13,9 @@ namespace UnityEngine
     internal sealed class SceneData
     {
         public readonly string Name;
-        public readonly int BuildIndex;
         public readonly List<GameObject> Roots = new List<GameObject>();
 
-        public SceneData(string name, int buildIndex)
-        {
-            Name = name;
-            BuildIndex = buildIndex;
-        }
+        public SceneData(string name) => Name = name;
     }
 
     internal sealed class SceneDefinition
@@ -41,8 +36,8 @@ namespace UnityEngine
     internal static class Engine
     {
         internal static readonly List<SceneDefinition> Scenes = new List<SceneDefinition>();
-        internal static readonly SceneData KeptScene = new SceneData("DontDestroyOnLoad", -1);
-        internal static SceneData ActiveScene = new SceneData("Untitled", -1);
+        internal static readonly SceneData KeptScene = new SceneData("DontDestroyOnLoad");
+        internal static SceneData ActiveScene = new SceneData("Untitled");
         internal static readonly List<Component> Components = new List<Component>();
         internal static int Frame;
         internal static float Time;
@@ -334,7 +329,7 @@ namespace UnityEngine
             foreach (GameObject root in ActiveScene.Roots.ToList())
                 DestroyNow(root);
 
-            ActiveScene = new SceneData(definition.Name, Scenes.IndexOf(definition));
+            ActiveScene = new SceneData(definition.Name);
 
             // Awake and OnEnable wait until the builder returns, as when Unity reads a scene.
             _holdDepth++;
@@ -426,7 +421,7 @@ namespace UnityEngine
 
             Scenes.Clear();
             KeptScene.Roots.Clear();
-            ActiveScene = new SceneData("Untitled", -1);
+            ActiveScene = new SceneData("Untitled");
             Components.Clear();
             Routines.Clear();
             ToDestroy.Clear();

@@ -36,7 +36,7 @@ namespace UnityEngine
         }
 
         public int fontSize { get; set; }
-        public RectOffset padding { get; set; } = new RectOffset(0, 0, 0, 0);
+        public RectOffset padding { get; set; }
         public FontStyle fontStyle { get; set; }
         public bool wordWrap { get; set; }
         public TextAnchor alignment { get; set; }

@@ -54,10 +54,6 @@ namespace UnityEngine
         internal SceneData Scene;
         private bool _activeSelf = true;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         /// <summary>A new object joins the active scene (or the scene being built) as a root.</summary>
         public GameObject(string name)
         {
