@@ -298,7 +298,7 @@ namespace UnityEngine
 
         internal static void StopCoroutines(MonoBehaviour owner)
         {
-            foreach (Routine routine in Routines.Where(r => r.Owner == (object)owner))
+            foreach (Routine routine in Routines.Where(r => ReferenceEquals(r.Owner, owner)))
                 routine.Stopped = true;
             Routines.RemoveAll(r => r.Stopped);
         }
