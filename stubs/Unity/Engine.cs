@@ -49,8 +49,6 @@ namespace UnityEngine
         private static int _holdDepth;
         private static SceneDefinition _pendingLoad;
 
-        internal static void Register(GameObject gameObject) => AddRoot(gameObject);
-
         internal static void AddRoot(GameObject gameObject)
         {
             gameObject.Scene = ActiveScene;

@@ -60,7 +60,7 @@ namespace UnityEngine
             this.name = name;
             transform = new Transform { gameObject = this };
             Components.Add(transform);
-            Engine.Register(this);
+            Engine.AddRoot(this);
         }
 
         public Transform transform { get; }
