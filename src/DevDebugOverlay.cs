@@ -102,10 +102,12 @@ namespace KingReborn
             }
 
             // Retries the lookup every frame while no manager is found, for example when the
-            // manager is created after this component.
+            // manager is created after this component, then subscribes and shows its state.
             if (_gameManager == null)
             {
                 TryResolveGameManager();
+                SubscribeToGameManagerEvents();
+                RefreshCachedRunState();
             }
         }
 

@@ -263,10 +263,9 @@ namespace KingReborn
             if (_foodText != null)
                 _foodText.text = runState.Resources.Get(ResourceType.Food).ToString();
 
-            // The cached index can go stale when the session is regenerated or cleared, so fall
-            // back to the run state's own selection whenever the cached index has no location
-            // behind it.
-            if (runState.ExpeditionState.GetLocationState(_selectedSessionIndex) == null)
+            // The cached index can go stale when the session is regenerated or cleared, so it
+            // follows the run state's own selection whenever the two differ.
+            if (_selectedSessionIndex != runState.ExpeditionState.SelectedLocationIndex)
                 _selectedSessionIndex = runState.ExpeditionState.SelectedLocationIndex;
 
             Dictionary<string, int> locationIdToSessionIndex = BuildSessionIndexMap(runState.ExpeditionState);
@@ -361,10 +360,13 @@ namespace KingReborn
 
         private void UnsubscribeFromGameManager()
         {
-            // If the game manager reference has become null, the flag stays set and later
-            // subscribe calls do nothing.
+            // A destroyed game manager takes its handlers with it, so the flag is cleared and a
+            // later subscribe reaches the next manager.
             if (!_subscribed || _gameManager == null)
+            {
+                _subscribed = false;
                 return;
+            }
 
             _gameManager.OnRunStarted -= HandleRunStateChanged;
             _gameManager.OnRunStateChanged -= HandleRunStateChanged;

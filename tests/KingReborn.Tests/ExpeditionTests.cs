@@ -155,6 +155,12 @@ namespace KingReborn.Tests
             begin.onClick.Invoke();
             Assert.True(State.ExpeditionState.HasActiveSession);
 
+            Type("Button_" + Session[0].DisplayName.Replace(' ', '_'));
+            Assert.Equal("Begin Expedition", TextOf("Text_Begin_Expedition"));
+            State.ExpeditionState.ClearCurrentSession();
+            Game.ExpeditionManager.GenerateNewExpeditionSession();
+            Assert.Equal((false, "Choose a Dungeon"), (begin.interactable, TextOf("Text_Begin_Expedition")));
+
             LocationData chosen = Session.First(l => l.ResolutionType != LocationResolutionType.Battle);
             int gold = Amount(ResourceType.Gold);
             Type("Button_" + chosen.DisplayName.Replace(' ', '_'));
@@ -165,6 +171,21 @@ namespace KingReborn.Tests
             Assert.Equal((gold + chosen.SuccessRewards[0].Amount).ToString(), TextOf("Text_Gold"));
             Assert.False(State.ExpeditionState.HasActiveSession);
             Assert.Equal(2, Garrison(GameData.Archer));
+        }
+
+        [Fact]
+        public void PanelShownAgainFollowsANewManager()
+        {
+            Load("Oleg_dev");
+            Type("Send 1 Archer", "SceneSwitcher");
+            ReplaceGameManager();
+            GameObject panel = GameObject.Find("ExpeditionSessionPanel");
+            panel.SetActive(false);
+            panel.SetActive(true);
+
+            State.Resources.Add(ResourceType.Gold, 50);
+            Game.NotifyRunStateChanged();
+            Assert.Equal("250", TextOf("Text_Gold"));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using KingReborn.Example;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -50,6 +51,16 @@ namespace KingReborn.Tests
         protected static string TextOf(string objectName) => Find<TMPro.TMP_Text>(objectName).text;
 
         protected static bool Logged(string text) => UnityHost.Log.Any(line => line.Contains(text));
+
+        /// <summary>Destroys the live manager, then adds a new one to the scene as a scene file would.</summary>
+        protected static void ReplaceGameManager()
+        {
+            GameManager.DestroyInstance();
+            RunSecond();
+            GameManager fresh = new GameObject("GameManager").AddComponent<GameManager>();
+            typeof(GameManager).GetField("_runConfig", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(fresh, GameData.RunConfig);
+            RunSecond();
+        }
 
         protected static int Amount(ResourceType type) => State.Resources.Get(type);
 

@@ -184,6 +184,13 @@ namespace KingReborn.Tests
             Assert.DoesNotContain("Run Controls", UnityHost.Screen());
             Type("F3");
             Assert.Contains("Run Controls", UnityHost.Screen());
+
+            // A manager that appears after the overlay is shown and followed.
+            ReplaceGameManager();
+            Assert.Contains("| Turn: 1/10", UnityHost.Screen());
+            Game.TurnManager.EndTurn();
+            RunSecond();
+            Assert.Contains("| Turn: 2/10", UnityHost.Screen());
         }
 
         [Fact]
