@@ -175,10 +175,10 @@ namespace KingReborn.UI
             int currentLvl = _unitLevels.ContainsKey(_selectedUnit.Id) ? _unitLevels[_selectedUnit.Id] : 1;
             int cost = 50 * currentLvl;
 
-            ResourceAmount[] cost_arr = new[] { new ResourceAmount { Type = ResourceType.Gold, Amount = cost } };
+            ResourceAmount[] costs = new[] { new ResourceAmount { Type = ResourceType.Gold, Amount = cost } };
             // The level rises only when the spend succeeds; with too little gold nothing changes
             // and no message is shown.
-            if (GameManager.Instance.TrySpendResources(cost_arr, false))
+            if (GameManager.Instance.TrySpendResources(costs, false))
             {
                 // Обновляем личный уровень прицепом
                 _unitLevels[_selectedUnit.Id] = currentLvl + 1;
@@ -241,17 +241,17 @@ namespace KingReborn.UI
                     }
                     else if (b.ShopButton != null)
                     {
-                        var localT = b.ShopButton.GetComponentInChildren<TMP_Text>();
-                        if (localT != null) localT.text = $"{b.Unit.DisplayName} (Lv.{lvl})";
+                        var buttonText = b.ShopButton.GetComponentInChildren<TMP_Text>();
+                        if (buttonText != null) buttonText.text = $"{b.Unit.DisplayName} (Lv.{lvl})";
                     }
 
-                    Image i2 = b.IconImage;
-                    if (i2 == null && b.ShopButton != null) i2 = b.ShopButton.GetComponent<Image>();
+                    Image iconImage = b.IconImage;
+                    if (iconImage == null && b.ShopButton != null) iconImage = b.ShopButton.GetComponent<Image>();
                     
-                    if (i2 != null)
+                    if (iconImage != null)
                     {
                         Sprite extPic = _customGfx.ContainsKey(b.Unit.Id) ? _customGfx[b.Unit.Id] : b.Unit.Portrait;
-                        if (extPic != null) i2.sprite = extPic;
+                        if (extPic != null) iconImage.sprite = extPic;
                     }
                 }
             }
@@ -261,8 +261,8 @@ namespace KingReborn.UI
             for (int i = 0; i < _partySlots.Length; i++)
             {
                 PartySlotBinding b = _partySlots[i];
-                Image i3 = b.IconImage;
-                if (i3 == null && b.SlotButton != null) i3 = b.SlotButton.GetComponent<Image>();
+                Image iconImage = b.IconImage;
+                if (iconImage == null && b.SlotButton != null) iconImage = b.SlotButton.GetComponent<Image>();
 
                 // Slots beyond the party size are shown empty; party members beyond the slot count
                 // get no slot and cannot be dismissed by clicking.
@@ -270,14 +270,14 @@ namespace KingReborn.UI
                 {
                     // Есть юнит на этом слоте: Делаем иконку яркой, включаем слот
                     var runningUnit = currentParty[i];
-                    if (i3 != null)
+                    if (iconImage != null)
                     {
-                        i3.enabled = true;
+                        iconImage.enabled = true;
                         var pic = _customGfx.ContainsKey(runningUnit.Id) ? _customGfx[runningUnit.Id] : runningUnit.Portrait;
                         // May set a null sprite when the unit has neither a custom picture nor a
                         // portrait.
-                        i3.sprite = pic;
-                        i3.color = Color.white;
+                        iconImage.sprite = pic;
+                        iconImage.color = Color.white;
                     }
                     
                     if (b.LevelText != null)
@@ -290,13 +290,13 @@ namespace KingReborn.UI
                 else
                 {
                     // Пустая ячейка
-                    if (i3 != null)
+                    if (iconImage != null)
                     {
                         // Просто убираем иконку, но ОСТАВЛЯЕМ СЛОТ ВИДИМЫМ, чтобы красная линия в UI не пропадала
-                        i3.sprite = null;
+                        iconImage.sprite = null;
                         // Low alpha keeps the empty slot visible as an outline instead of hiding
                         // the image.
-                        i3.color = new Color(1f, 1f, 1f, 0.2f); // полупрозрачный белый "очерк"
+                        iconImage.color = new Color(1f, 1f, 1f, 0.2f); // полупрозрачный белый "очерк"
                     }
                     if (b.LevelText != null)
                     {
