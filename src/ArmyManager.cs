@@ -288,7 +288,7 @@ namespace KingReborn
             var expeditionStacks = state.ExpeditionArmy.Stacks;
 
             // Copy first because we are moving them.
-            var tempEntries = new System.Collections.Generic.List<UnitCountEntry>();
+            var tempEntries = new List<UnitCountEntry>();
 
             // Null, typeless and empty stacks are skipped so that only real units are moved back
             // to the garrison.
@@ -340,7 +340,7 @@ namespace KingReborn
             }
 
             var expeditionStacks = _gameManager.CurrentRunState.ExpeditionArmy.Stacks;
-            var snapshots = new System.Collections.Generic.List<BattleUnitSnapshot>();
+            var snapshots = new List<BattleUnitSnapshot>();
 
             for (int i = 0; i < expeditionStacks.Count; i++)
             {
@@ -554,13 +554,11 @@ namespace KingReborn
 
         private RuntimeKing GenerateRandomHeir(RuntimeKing currentKing, RuntimeKing currentHeir)
         {
-            RuntimeKing result = new RuntimeKing
+            return new RuntimeKing
             {
                 DisplayName = PickRandomName(currentKing, currentHeir),
                 Traits = PickRandomTraits()
             };
-
-            return result;
         }
 
         private string PickRandomName(RuntimeKing currentKing, RuntimeKing currentHeir)

@@ -113,7 +113,7 @@ namespace KingReborn
                     survivors.Add(new BattleUnitSnapshot
                     {
                         UnitData = snapshot.UnitData,
-                        Count = remainingCount(survivingCount, snapshot.Count)
+                        Count = RemainingCount(survivingCount, snapshot.Count)
                     });
                 }
             }
@@ -121,7 +121,7 @@ namespace KingReborn
             return survivors.ToArray();
         }
 
-        private int remainingCount(int calculatedSurviving, int total)
+        private int RemainingCount(int calculatedSurviving, int total)
         {
             return Mathf.Clamp(calculatedSurviving, 0, total);
         }
